@@ -167,6 +167,13 @@ namespace FmTreeView
 			// 引数
 			if (a入力ファイル名 != "") {
 				開くファイルパス = a入力ファイル名;
+				処理中ファイル名.Text = a入力ファイル名;
+				List<string> w行連 = Scl入出力.専用ファイル読込み(a入力ファイル名);
+				if (w行連.Count == 0) {
+					MessageBox.Show(a入力ファイル名 + "ファイルに有効なトレースデータがありません...", "FmTreeView", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+				} else {
+					木図作成(w行連);
+				}
 			}
 
 		}
