@@ -278,10 +278,9 @@ namespace FmTreeView
 
 		private void 釦貼付け_Click(object sender, EventArgs e) {
 			局面小窓.局面消去();
-			// Processing goes on after this message; the read below returns no lines and shows the
-			// second message.
 			if (!Clipboard.ContainsText()) {
 				MessageBox.Show("クリップボードに有効なトレースデータがありません...", "FmTreeView", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+				return;
 			}
 			処理中ファイル名.Text = "クリップボード";
 			List<string> w行連 = Scl入出力.クリップボード読込み();
@@ -339,6 +338,8 @@ namespace FmTreeView
 		private void 木域_KeyDown(object sender, KeyEventArgs e) {
 			if (e.KeyCode == Keys.Escape) {
 				局面小窓.局面消去();
+			} else if (e.KeyData == (Keys.Control | Keys.O)) {
+				釦開く_Click(sender, e);
 			}
 		} // 木域_KeyDown
 
