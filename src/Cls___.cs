@@ -549,7 +549,7 @@ namespace FmTreeView
 							w属性 |= Enm属性.残;
 						}
 						if (w成面 != "") {
-							w属性 |= Enm属性.成;
+							w属性 |= Enm属性.生;
 						}
 						w生駒 = new Cls駒(w生面, w属性);
 						駒連.Add(w生駒);
@@ -567,6 +567,7 @@ namespace FmTreeView
 							if (w捨駒 == "") {
 								w属性 |= Enm属性.残;
 							}
+							w属性 |= Enm属性.成;
 							Cls駒 w成駒 = new Cls駒(w成面, w属性);
 							駒連.Add(w成駒);
 							
@@ -688,9 +689,7 @@ namespace FmTreeView
 			if (Regex.IsMatch(a引数_ルール条件, "（受先）")) {
 				条件Bits |= Enm条件.Y1;
 			} else if (Regex.IsMatch(a引数_ルール条件, "受先")) {
-				// HasFlag with both flags needs both set; a rule sets only one of them, so this
-				// branch picks Y1 for 受先.
-				if (ルールBits.HasFlag(Enmルール.RTHM | Enmルール.RTHSM)) {
+				if ((ルールBits & (Enmルール.RTHM | Enmルール.RTHSM)) != 0) {
 					条件Bits |= Enm条件.RY1;
 				} else {
 					条件Bits |= Enm条件.Y1;
@@ -1037,7 +1036,7 @@ namespace FmTreeView
 			
 			int w先添 = -1;
 			if (w先部 != "") {
-				w先添 = 位置(int.Parse(w先部));
+				w先添 = 位置(int.Parse(w先部.TrimEnd('同')));
 			}
 			
 			a局面.現先 = w先添;
@@ -1421,7 +1420,7 @@ namespace FmTreeView
 				w先部 = $"{位置19(a局面.前先)}";
 			}
 			
-			int w先添 = 位置(int.Parse(w先部));
+			int w先添 = 位置(int.Parse(w先部.TrimEnd('同')));
 			
 			a局面.現先 = w先添;
 
