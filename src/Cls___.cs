@@ -1945,6 +1945,7 @@ namespace FmTreeView
 			this.検索文字列.Font = new System.Drawing.Font("Yu Gothic UI", 9F);
 			this.検索文字列.Name = "検索手";
 			this.検索文字列.Size = new System.Drawing.Size(80, 25);
+			this.検索文字列.TextBox.MinimumSize = new System.Drawing.Size(80, 0);
 			
 			// 釦検索
 			this.釦検索.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
