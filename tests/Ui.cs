@@ -131,10 +131,8 @@ namespace FmTreeView.Tests
 
 		public static object 値(object a対象, string a名前)
 		{
-			Type w型 = a対象 as Type ?? a対象.GetType();
-			object w主 = a対象 is Type ? null : a対象;
-			FieldInfo w欄 = w型.GetField(a名前, 全);
-			return w欄 != null ? w欄.GetValue(w主) : w型.GetProperty(a名前, 全).GetValue(w主);
+			FieldInfo w欄 = a対象.GetType().GetField(a名前, 全);
+			return w欄 != null ? w欄.GetValue(a対象) : a対象.GetType().GetProperty(a名前, 全).GetValue(a対象);
 		}
 
 		public static void 設定(object a対象, string a名前, object a値)
