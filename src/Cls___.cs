@@ -355,9 +355,9 @@ namespace FmTreeView
 		} // 木域_MouseClick
 
 		private void 木域_AfterSelect(object sender, TreeViewEventArgs e) {
-			// Only a selection made by a left click shows a board; keyboard selection and
-			// programmatic selection leave マウス押下位置 empty.
-			if (マウス押下位置 != Point.Empty) {
+			// Only a selection made by a mouse click shows a board; the tree selects on the button
+			// press, before MouseClick is raised.
+			if (e.Action == TreeViewAction.ByMouse) {
 				Match w手_Match = Regex.Match(木域.SelectedNode.Text, Re深度_手);
 				// Depth 0 lines are skipped; only moves from depth 1 have a board to rebuild.
 				if ((w手_Match.Success == true) && (int.Parse(w手_Match.Groups[1].Value) >= 1)) {
@@ -950,6 +950,10 @@ namespace FmTreeView
 			string w局面テキスト = テキスト局面作成(w表示局面, a手ノードStr);
 			
 			// 小窓表示位置
+			if (局面小窓.IsDisposed) {
+				局面小窓 = Cls局面小窓.GetInstance();
+				AddOwnedForm(局面小窓);
+			}
 			Point 表示位置 = 局面小窓.Location;
 			
 			// 初回表示時のみ
@@ -1588,8 +1592,7 @@ namespace FmTreeView
 			string w文 = ルール条件手数 + "\n";
 			
 			foreach (string w駒 in フェアリー駒説明連) {
-				// ^ binds only to ◆, so ●, ○ or ■ anywhere in a line also hides it.
-				if (!Regex.IsMatch(w駒, @"^◆|●|○|■")) {
+				if (!Regex.IsMatch(w駒, @"^[◆●○■]")) {
 					w文 += w駒 + "\n";
 				}
 			}

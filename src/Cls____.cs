@@ -6,7 +6,7 @@ namespace FmTreeView
 {
     /// <summary>
     /// Single shared pop-up for an intermediate position; GetInstance creates it on first use and
-    /// returns the same window afterwards.
+    /// returns the same window afterwards, or a new one once a close has disposed it.
     /// </summary>
     public class Cls局面小窓 : Form
     {
@@ -18,7 +18,7 @@ namespace FmTreeView
 
         public static Cls局面小窓 GetInstance()
         {
-            if (Instance == null)
+            if (Instance == null || Instance.IsDisposed)
             {
                 Instance = new Cls局面小窓();
             }

@@ -30,11 +30,16 @@ namespace FmTreeView.Tests
 			return ((Label) Ui.値(Cls局面小窓.GetInstance(), "局面")).Text;
 		}
 
-		/// <summary>Left-clicks the node reached by a道 under 手順, as the user does, and returns the pop-up's text.</summary>
+		/// <summary>
+		/// Left-clicks the node reached by a道 under 手順 as Windows raises it: the selection on the
+		/// button press, then MouseClick. Returns the pop-up's text.
+		/// </summary>
 		private static string 盤(Cls主画面 a画面, params string[] a道)
 		{
-			Ui.呼出(Ui.木域(a画面), "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, 20, 20, 0));
-			Ui.木域(a画面).SelectedNode = Ui.節(a画面, new[] { "手順" }.Concat(a道).ToArray());
+			TreeView w木域 = Ui.木域(a画面);
+			w木域.SelectedNode = Ui.節(a画面, new[] { "手順" }.Concat(a道).ToArray());
+			Ui.呼出(w木域, "OnAfterSelect", new TreeViewEventArgs(w木域.SelectedNode, TreeViewAction.ByMouse));
+			Ui.呼出(w木域, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, 20, 20, 0));
 			return 小窓文();
 		}
 
@@ -76,6 +81,10 @@ namespace FmTreeView.Tests
 					"+---------------------------+",
 					"持駒：なし",
 					"3: 22金打", ""), w文);
+				// A later selection by keyboard or code shows no board.
+				Ui.呼出(Ui.木域(w画面), "OnKeyDown", new KeyEventArgs(Keys.Escape));
+				Ui.木域(w画面).SelectedNode = Ui.節(w画面, "手順", "1: 12金打");
+				Assert.False(Cls局面小窓.GetInstance().Visible);
 			});
 		}
 
@@ -91,7 +100,7 @@ namespace FmTreeView.Tests
 		}
 
 		[Fact]
-		public void EscapeOrARightClickHidesThePopup()
+		public void EscapeARightClickOrACloseHidesThePopupUntilTheNextClick()
 		{
 			Ui.実行(() => {
 				Cls主画面 w画面 = Ui.主画面(Ui.例題);
@@ -102,6 +111,10 @@ namespace FmTreeView.Tests
 				Assert.True(Cls局面小窓.GetInstance().Visible);
 				Ui.呼出(Ui.木域(w画面), "OnMouseClick", new MouseEventArgs(MouseButtons.Right, 1, 20, 20, 0));
 				Assert.False(Cls局面小窓.GetInstance().Visible);
+				// Closed as Alt+F4 does, the pop-up comes back on the next click.
+				Cls局面小窓.GetInstance().Close();
+				Assert.EndsWith("1: 21金打\n", 盤(w画面, "1: 21金打"));
+				Assert.True(Cls局面小窓.GetInstance().Visible);
 			});
 		}
 

@@ -103,7 +103,6 @@ namespace FmTreeView.Tests
 					wCon.AppSettings.Settings["OPEN_FILE_PATH"].Value = "";
 					wCon.AppSettings.Settings["SAVE_FILE_PATH"].Value = "";
 					wCon.Save();
-					Ui.設定(typeof(Cls局面小窓), "Instance", null);
 				}
 			});
 		}

@@ -137,13 +137,11 @@ namespace FmTreeView.Tests
 
 		public static void 設定(object a対象, string a名前, object a値)
 		{
-			Type w型 = a対象 as Type ?? a対象.GetType();
-			object w主 = a対象 is Type ? null : a対象;
-			FieldInfo w欄 = w型.GetField(a名前, 全);
+			FieldInfo w欄 = a対象.GetType().GetField(a名前, 全);
 			if (w欄 != null) {
-				w欄.SetValue(w主, a値);
+				w欄.SetValue(a対象, a値);
 			} else {
-				w型.GetProperty(a名前, 全).SetValue(w主, a値);
+				a対象.GetType().GetProperty(a名前, 全).SetValue(a対象, a値);
 			}
 		}
 
