@@ -709,12 +709,12 @@ namespace FmTreeView
 				// the first token that does not match.
 				Match w持駒_Match = Regex.Match(w持駒Str, @"^\s*(n?\w[A-Z]?)(\d*)");
 				if (w持駒_Match.Success) {
-					string aキー = w持駒_Match.Groups[1].Value;
-					int a値 = 1;
+					string wキー = w持駒_Match.Groups[1].Value;
+					int w値 = 1;
 					if (w持駒_Match.Groups[2].Value != "") {
-						a値 = int.Parse(w持駒_Match.Groups[2].Value);
+						w値 = int.Parse(w持駒_Match.Groups[2].Value);
 					}
-					a持駒[aキー] = a値;
+					a持駒[wキー] = w値;
 					w持駒Str = w持駒Str.Substring(w持駒_Match.Value.Length);
 				} else {
 					break;
@@ -752,17 +752,17 @@ namespace FmTreeView
 				string w駒面   = w盤駒_Match.Groups[2].Value;
 				int w位置 = 位置(w筋, w数値段);
 				if (w属性用文字 == " " || w属性用文字 == "_") {
-					Cls駒 w盤逆用駒 = 駒(w駒面);
-					if (w盤逆用駒 != null) {
-						if (w盤逆用駒.属性.HasFlag(Enm属性.特)) {
-							a局面.盤面[w位置] = new Cls駒(w盤逆用駒, Enm属性.未);
+					Cls駒 w盤攻用駒 = 駒(w駒面);
+					if (w盤攻用駒 != null) {
+						if (w盤攻用駒.属性.HasFlag(Enm属性.特)) {
+							a局面.盤面[w位置] = new Cls駒(w盤攻用駒, Enm属性.未);
 						} else {
-							a局面.盤面[w位置] = new Cls駒(w盤逆用駒, Enm属性.攻);
+							a局面.盤面[w位置] = new Cls駒(w盤攻用駒, Enm属性.攻);
 						}
 					} else {
-						w盤逆用駒 = 特殊(w駒面);
-						if (w盤逆用駒 != null) {
-							a局面.盤面[w位置] = new Cls駒(w盤逆用駒, Enm属性.未);
+						w盤攻用駒 = 特殊(w駒面);
+						if (w盤攻用駒 != null) {
+							a局面.盤面[w位置] = new Cls駒(w盤攻用駒, Enm属性.未);
 						} else {
 							// An unknown attacker-side face aborts setup; unknown defender or
 							// neutral faces leave the square unset.
@@ -839,8 +839,8 @@ namespace FmTreeView
 			// Progress UI only refreshes after RefreshTiming lines and at most once per elapsed
 			// second, to keep deep recursion from spending its time repainting.
 			if (i > RefreshTiming) {
-				DateTime a時刻 = DateTime.Now;
-				int w現在時 = 秒(a時刻);
+				DateTime w時刻 = DateTime.Now;
+				int w現在時 = 秒(w時刻);
 				int w起点時 = 秒(起点時刻);
 				if ((w現在時 - w起点時) >= 1) {
 					if (進捗率.Visible == false) {
@@ -851,7 +851,7 @@ namespace FmTreeView
 					進捗率.Value = i;
 					木域.Update();
 					状態帯.Update();
-					起点時刻 = a時刻;
+					起点時刻 = w時刻;
 				}
 				RefreshTiming += RefreshInterval;
 			}
@@ -900,26 +900,26 @@ namespace FmTreeView
 		private void 局面表示() {
 			List<string> w手_連 = new List<string>();
 			
-			TreeNode a着手ノード = 木域.SelectedNode;
+			TreeNode w着手ノード = 木域.SelectedNode;
 
 			// 手ノードが成立ノードの場合は親ノードに変更
-			if (Regex.IsMatch(a着手ノード.Text, Re成立Fmza)) {
-				a着手ノード = 木域.SelectedNode.Parent;
+			if (Regex.IsMatch(w着手ノード.Text, Re成立Fmza)) {
+				w着手ノード = 木域.SelectedNode.Parent;
 			} 
 				
-			string a手ノードStr = "";
+			string w手ノードStr = "";
 			
 			// 根階層までの手ノードをリストへ
 			// ・リストの先頭を根側として配置する
 			while (true) {
-				Match w手部_Match = Regex.Match(a着手ノード.Text, Re深度_手);
+				Match w手部_Match = Regex.Match(w着手ノード.Text, Re深度_手);
 				if (!w手部_Match.Success) {
 					MessageBox.Show("手の取得に失敗しました...", "FmTreeView", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 					return;
 				}
 				
-				if (a手ノードStr == "") {
-					a手ノードStr = a着手ノード.Text;
+				if (w手ノードStr == "") {
+					w手ノードStr = w着手ノード.Text;
 				}
 
 				// Group 2 holds a result word and group 3 the move text; a result node only
@@ -933,7 +933,7 @@ namespace FmTreeView
 				if (w手部_Match.Groups[1].Value == "1") {
 					break;
 				} else {
-					a着手ノード = a着手ノード.Parent;
+					w着手ノード = w着手ノード.Parent;
 				}
 			}
 			
@@ -947,7 +947,7 @@ namespace FmTreeView
 			}
 			
 			// テキスト局面を取得
-			string w局面テキスト = テキスト局面作成(w表示局面, a手ノードStr);
+			string w局面テキスト = テキスト局面作成(w表示局面, w手ノードStr);
 			
 			// 小窓表示位置
 			if (局面小窓.IsDisposed) {
@@ -966,11 +966,11 @@ namespace FmTreeView
 				表示位置 = new Point(w小窓左端位置, w小窓上端位置);
 			}
 
-			// Start line for the board window is the text's line count minus 16, pointing at the
-			// tail where the board and hands are drawn.
-			int a開始行位置 = w局面テキスト.Count(x => x == '\n') - 16;
+			// A text of 16 lines fits the pop-up's base height; each line beyond that adds one line
+			// to its height.
+			int w追加行数 = w局面テキスト.Count(x => x == '\n') - 16;
 
-			局面小窓.局面設定(w局面テキスト, a開始行位置, 表示位置);
+			局面小窓.局面設定(w局面テキスト, w追加行数, 表示位置);
 			局面小窓.Show();
 		} // 局面表示
 
@@ -1946,7 +1946,7 @@ namespace FmTreeView
 			// 検索文字列
 			this.検索文字列.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
 			this.検索文字列.Font = new System.Drawing.Font("Yu Gothic UI", 9F);
-			this.検索文字列.Name = "検索手";
+			this.検索文字列.Name = "検索文字列";
 			this.検索文字列.Size = new System.Drawing.Size(80, 25);
 			this.検索文字列.TextBox.MinimumSize = new System.Drawing.Size(80, 0);
 			

@@ -56,10 +56,10 @@ namespace FmTreeView
             手Fm = a手fm;
             // Every square refers to this one shared instance, so changing a square's fields
             // rather than replacing the square would change all empty squares.
-            var xx = Cls駒.特殊連.FirstOrDefault(x => x.駒面 == "・"); // 書式用、初期値
+            var w空駒 = Cls駒.特殊連.FirstOrDefault(x => x.駒面 == "・"); // 書式用、初期値
             for (var i = 0; i < 81; i++)
             {
-                盤面[i] = xx;
+                盤面[i] = w空駒;
             }
             foreach (var item in Cls駒.持駒連)
             {

@@ -19,12 +19,12 @@ namespace FmTreeView
             Application.SetCompatibleTextRenderingDefault(false);
             // Only the first argument is used, as the record file name; without one, an empty
             // string is passed and the main window starts with no file.
-            string a起動引数 = "";
+            string w起動引数 = "";
             if(args.Length >= 1)
             {
-                a起動引数 = args[0]; // ファイル名
+                w起動引数 = args[0]; // ファイル名
             }
-            Application.Run(new Cls主画面(a起動引数));
+            Application.Run(new Cls主画面(w起動引数));
         }
 
     }

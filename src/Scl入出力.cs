@@ -22,7 +22,7 @@ namespace FmTreeView
         /// </summary>
         public static List<string> ファイル読込み(String aファイル名) // アプリ使用の棋譜やパスの読み込み
         {
-            List<string> a = new List<string>();
+            List<string> w行連 = new List<string>();
             try
             {
                 Encoding ec = ファイルコード取得(aファイル名);
@@ -35,14 +35,14 @@ namespace FmTreeView
                 {
                     // The split is on Environment.NewLine only, so a lone LF file stays one line;
                     // the blank-line filter then only drops empty input.
-                    a = sr.ReadToEnd().Split(改行, StringSplitOptions.None).Select(x => x.TrimEnd()).Where(x=>x!="").ToList();
+                    w行連 = sr.ReadToEnd().Split(改行, StringSplitOptions.None).Select(x => x.TrimEnd()).Where(x=>x!="").ToList();
                 }
 
             }
             catch
             {
             }
-            return a;
+            return w行連;
         }
 
         /// <summary>
@@ -52,7 +52,7 @@ namespace FmTreeView
         /// </summary>
         public static List<string> 専用ファイル読込み(String aファイル名) // 専用ファイル（局面-1.txt）
         {
-            List<string> a = new List<string>();
+            List<string> w行連 = new List<string>();
             try
             {
                 Encoding ec = ファイルコード取得(aファイル名);
@@ -70,11 +70,11 @@ namespace FmTreeView
                         {
                             if (Regex.IsMatch(w, Cls主画面.Re深度_手))
                             {
-                                a.Add(w.TrimStart()); // 行頭の空白を除く
+                                w行連.Add(w.TrimStart()); // 行頭の空白を除く
                             }
                             else
                             {
-                                a.Add(w);
+                                w行連.Add(w);
                             }
                         }
                     }
@@ -84,7 +84,7 @@ namespace FmTreeView
             {
 
             }
-            return a;
+            return w行連;
         }
 
         /// <summary>
@@ -93,24 +93,24 @@ namespace FmTreeView
         /// </summary>
         public static List<string> クリップボード読込み() // 専用ファイル用
         {
-            List<string> a = new List<string>();
+            List<string> w行連 = new List<string>();
             if (Clipboard.ContainsText())
             {
-                var xxx = Clipboard.GetText().Split(改行, StringSplitOptions.None).Select(x => x.TrimEnd()).Where(x => x != "");
-                foreach (var item in xxx)
+                var w入力行連 = Clipboard.GetText().Split(改行, StringSplitOptions.None).Select(x => x.TrimEnd()).Where(x => x != "");
+                foreach (var item in w入力行連)
                 {
                     if (Regex.IsMatch(item, Cls主画面.Re深度_手))
                     {
-                        a.Add(item.TrimStart());
+                        w行連.Add(item.TrimStart());
                     }
                     else
                     {
-                        a.Add(item);
+                        w行連.Add(item);
                     }
                 }
                 
             }
-            return a;
+            return w行連;
         }
 
         /// <summary>
@@ -156,21 +156,21 @@ namespace FmTreeView
             if(aバイト列 == null) return null; // 無い場合
 
             int xlen = aバイト列.Length;
-            bool xU8f = false;
+            bool isBinary = false;
 
             //文字コードを取得する
-            byte a;
+            byte b;
             for (int i = 0; i < xlen; i++)
             {
-                a = aバイト列[i];
+                b = aバイト列[i];
 
                 //0x00～0x06、0x7F、0xFFのコードがあるか調べる
-                if (a <= 0x06 || a == 0x7F || a == 0xFF)
+                if (b <= 0x06 || b == 0x7F || b == 0xFF)
                 {
-                    xU8f = true;
+                    isBinary = true;
 
                     //0x00があるか調べる
-                    if (a == 0x00 && i < xlen - 1 && aバイト列[i + 1] <= 0x7F)
+                    if (b == 0x00 && i < xlen - 1 && aバイト列[i + 1] <= 0x7F)
                     {
                         //0x00以降のバイトが0x7F以下の時はUnicode
                         return Encoding.Unicode;
@@ -179,7 +179,7 @@ namespace FmTreeView
             }
 
             // Other control or 0xFF bytes point to binary data, so no text encoding is chosen.
-            if (xU8f == true)
+            if (isBinary == true)
             {
                 //0x00～0x06、0x7F、0xFFのコードがある時
                 return null;
@@ -199,8 +199,8 @@ namespace FmTreeView
             // ends here as well.
             for (int i = 0; i < xlen; i++)
             {
-                a = aバイト列[i];
-                if (a == 0x1B || a >= 0x80)
+                b = aバイト列[i];
+                if (b == 0x1B || b >= 0x80)
                 {
                     flag = false;
                     break;
