@@ -309,14 +309,12 @@ namespace FmTreeView
 				return;
 			}
 
-			TreeNode w手順ノード = 手順ノード;
-
 			if (最終検索文字列 != 検索文字列.Text) {
 				最終検出回数 = 0;
 			}
 			検出回数 = 0;
 
-			木域.SelectedNode = ノードテキスト検索(w手順ノード.Nodes, 検索文字列.Text);
+			木域.SelectedNode = ノードテキスト検索(手順ノード.Nodes, 検索文字列.Text);
 
 			// With no further match after earlier hits, the search wraps and restarts from the
 			// first match.
@@ -324,7 +322,7 @@ namespace FmTreeView
 			{
 				最終検出回数 = 0;
 				検出回数 = 0;
-				木域.SelectedNode = ノードテキスト検索(w手順ノード.Nodes, 検索文字列.Text);
+				木域.SelectedNode = ノードテキスト検索(手順ノード.Nodes, 検索文字列.Text);
 			}
 
 			if (木域.SelectedNode != null)
@@ -1083,9 +1081,6 @@ namespace FmTreeView
 				w入添 = 位置(int.Parse(w入部));
 			}
 			
-			string w取用駒;
-			int w取用駒数;
-
 			// 持
 			int w持先添 = -1;	// 持先添字
 			if (w持先部 != "") {
@@ -1096,11 +1091,9 @@ namespace FmTreeView
 
 			if (w持先添 != -1) {
 				if (a局面.局面状態.HasFlag(Enm局面状態.攻番)) {
-					w取用駒 = w持駒部;
-					w取用駒数 = ++a局面.攻方持駒[w取用駒];
+					a局面.攻方持駒[w持駒部]++;
 				} else {
-					w取用駒 = w持駒部;
-					w取用駒数 = ++a局面.受方持駒[w取用駒];
+					a局面.受方持駒[w持駒部]++;
 				}
 				a局面.盤面[w持先添] = 特殊("・");
 			} else if (w移添 == -1 && w筋添 == -1) {
@@ -1110,8 +1103,7 @@ namespace FmTreeView
 						MessageBox.Show("攻方持駒["+w用駒部+"]がマイナスになりました...", "FmTreeView", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 						return false;
 					}
-					w取用駒 = w用駒部;
-					w取用駒数 = --a局面.攻方持駒[w取用駒];
+					a局面.攻方持駒[w用駒部]--;
 					
 					Cls駒 w生駒 = 駒(w用駒部);
 					// Pieces flagged 中 belong to neither side, so they are placed without 攻 or 受.
@@ -1125,8 +1117,7 @@ namespace FmTreeView
 						MessageBox.Show("受方持駒["+w用駒部+"]がマイナスになりました...", "FmTreeView", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 						return false;
 					}
-					w取用駒 = w用駒部;
-					w取用駒数 = --a局面.受方持駒[w取用駒];
+					a局面.受方持駒[w用駒部]--;
 
 					Cls駒 w生駒 = 駒(w用駒部);
 					if (w生駒.属性.HasFlag(Enm属性.中)) {
@@ -1190,11 +1181,9 @@ namespace FmTreeView
 								if (w盤面属性.HasFlag(Enm属性.成)) {
 									// A captured promoted piece goes to hand as its unpromoted
 									// face via 駒生辞書.
-									w取用駒 = 駒生辞書[w取用駒文字];
-									w取用駒数 = ++a局面.攻方持駒[w取用駒];
+									a局面.攻方持駒[駒生辞書[w取用駒文字]]++;
 								} else {
-									w取用駒 = w取用駒文字;
-									w取用駒数 = ++a局面.攻方持駒[w取用駒];
+									a局面.攻方持駒[w取用駒文字]++;
 								}
 							}
 						}
@@ -1236,11 +1225,9 @@ namespace FmTreeView
 							if (w盤面属性.HasFlag(Enm属性.攻) || w盤面属性.HasFlag(Enm属性.中)) {
 								string w取用駒文字 = w盤面駒.駒面;
 								if (w盤面属性.HasFlag(Enm属性.成)) {
-									w取用駒 = 駒生辞書[w取用駒文字];
-									w取用駒数 = ++a局面.受方持駒[w取用駒];
+									a局面.受方持駒[駒生辞書[w取用駒文字]]++;
 								} else {
-									w取用駒 = w取用駒文字;
-									w取用駒数 = ++a局面.受方持駒[w取用駒];
+									a局面.受方持駒[w取用駒文字]++;
 								}
 							}
 						}
@@ -1295,8 +1282,7 @@ namespace FmTreeView
 								MessageBox.Show("攻方持駒["+w持駒面+"]がマイナスになりました...", "FmTreeView", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 								return false;
 							}
-							w取用駒 = w持駒面;
-							w取用駒数 = --a局面.攻方持駒[w取用駒];
+							a局面.攻方持駒[w持駒面]--;
 							Cls駒 w置駒 = 駒(w置駒部);
 							if (w置駒.属性.HasFlag(Enm属性.中)) {
 								a局面.盤面[w移添] = new Cls駒(w置駒, Enm属性.未);
@@ -1308,8 +1294,7 @@ namespace FmTreeView
 								MessageBox.Show("受方持駒["+w持駒面+"]がマイナスになりました...", "FmTreeView", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 								return false;
 							}
-							w取用駒 = w持駒面;
-							w取用駒数 = --a局面.受方持駒[w取用駒];
+							a局面.受方持駒[w持駒面]--;
 							Cls駒 w置駒 = 駒(w置駒部);
 							if (w置駒.属性.HasFlag(Enm属性.中)) {
 								a局面.盤面[w移添] = new Cls駒(w置駒, Enm属性.未);
@@ -1355,21 +1340,17 @@ namespace FmTreeView
 				if (a局面.局面状態.HasFlag(Enm局面状態.攻番) && w用部 == "") {
 					if (w取駒属性.HasFlag(Enm属性.受) || w取駒属性.HasFlag(Enm属性.中)) {
 						if (w取駒属性.HasFlag(Enm属性.成)) {
-							w取用駒 = 駒生辞書[w取駒文字];
-							w取用駒数 = ++a局面.攻方持駒[w取用駒];
+							a局面.攻方持駒[駒生辞書[w取駒文字]]++;
 						} else {
-							w取用駒 = w取駒文字;
-							w取用駒数 = ++a局面.攻方持駒[w取用駒];
+							a局面.攻方持駒[w取駒文字]++;
 						}
 					}
 				} else {
 					if (w取駒属性.HasFlag(Enm属性.攻) || w取駒属性.HasFlag(Enm属性.中)) {
 						if (w取駒属性.HasFlag(Enm属性.成)) {
-							w取用駒 = 駒生辞書[w取駒文字];
-							w取用駒数 = ++a局面.受方持駒[w取用駒];
+							a局面.受方持駒[駒生辞書[w取駒文字]]++;
 						} else {
-							w取用駒 = w取駒文字;
-							w取用駒数 = ++a局面.受方持駒[w取用駒];
+							a局面.受方持駒[w取駒文字]++;
 						}
 					}
 				}
@@ -1447,8 +1428,6 @@ namespace FmTreeView
 				w取元添 = 位置(int.Parse(w取元部));
 			}
 			
-			int w取用駒数;
-
 			// </Division_A>
 
 			if (w移添 == -1) {
@@ -1458,14 +1437,14 @@ namespace FmTreeView
 						MessageBox.Show("攻方持駒["+w用駒部+"]がマイナスになりました...", "FmTreeView", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 						return false;
 					}
-					w取用駒数 = --a局面.攻方持駒[w用駒部];
+					a局面.攻方持駒[w用駒部]--;
 					a局面.盤面[w先添] = new Cls駒(駒(w用駒部), Enm属性.攻);
 				} else {
 					if (a局面.受方持駒.ContainsKey(w用駒部) == false || a局面.受方持駒[w用駒部] <= 0) {
 						MessageBox.Show("受方持駒["+w用駒部+"]がマイナスになりました...", "FmTreeView", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 						return false;
 					}
-					w取用駒数 = --a局面.受方持駒[w用駒部];
+					a局面.受方持駒[w用駒部]--;
 					a局面.盤面[w先添] = new Cls駒(駒(w用駒部), Enm属性.受);
 				}
 			} else if (w移添 == w先添) {
@@ -1483,9 +1462,9 @@ namespace FmTreeView
 							string w取用駒文字 = w盤面駒.駒面;
 							if (w盤面属性.HasFlag(Enm属性.受)) {
 								if (w盤面属性.HasFlag(Enm属性.成)) {
-									w取用駒数 = ++a局面.攻方持駒[駒生辞書[w取用駒文字]];
+									a局面.攻方持駒[駒生辞書[w取用駒文字]]++;
 								} else {
-									w取用駒数 = ++a局面.攻方持駒[w取用駒文字];
+									a局面.攻方持駒[w取用駒文字]++;
 								}
 							}
 						}
@@ -1509,9 +1488,9 @@ namespace FmTreeView
 							string w取用駒文字 = w盤面駒.駒面;
 							if (w盤面属性.HasFlag(Enm属性.攻)) {
 								if (w盤面属性.HasFlag(Enm属性.成)) {
-									w取用駒数 = ++a局面.受方持駒[駒生辞書[w取用駒文字]];
+									a局面.受方持駒[駒生辞書[w取用駒文字]]++;
 								} else {
-									w取用駒数 = ++a局面.受方持駒[w取用駒文字];
+									a局面.受方持駒[w取用駒文字]++;
 								}
 							}
 						}
@@ -1557,17 +1536,17 @@ namespace FmTreeView
 				if (a局面.局面状態.HasFlag(Enm局面状態.攻番)) {
 					if (w捕駒属性.HasFlag(Enm属性.受) || w捕駒属性.HasFlag(Enm属性.中)) {
 						if (w捕駒属性.HasFlag(Enm属性.成)) {
-							w取用駒数 = ++a局面.攻方持駒[駒生辞書[w捕駒文字]];
+							a局面.攻方持駒[駒生辞書[w捕駒文字]]++;
 						} else {
-							w取用駒数 = ++a局面.攻方持駒[w捕駒文字];
+							a局面.攻方持駒[w捕駒文字]++;
 						}
 					}
 				} else {
 					if (w捕駒属性.HasFlag(Enm属性.攻) || w捕駒属性.HasFlag(Enm属性.中)) {
 						if (w捕駒属性.HasFlag(Enm属性.成)) {
-							w取用駒数 = ++a局面.受方持駒[駒生辞書[w捕駒文字]];
+							a局面.受方持駒[駒生辞書[w捕駒文字]]++;
 						} else {
-							w取用駒数 = ++a局面.受方持駒[w捕駒文字];
+							a局面.受方持駒[w捕駒文字]++;
 						}
 					}
 				}
