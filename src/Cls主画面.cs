@@ -1024,8 +1024,6 @@ namespace FmTreeView
 			// 前先 keeps the previous destination so a following "同" can resolve to that square.
 			a局面.前先 = a局面.現先;
 			
-			// <Division_A>
-			
 			// 先
 			if (w先部.StartsWith("同")) {
 				// "同" needs a previous move; at depth 0 there is none.
@@ -1086,8 +1084,6 @@ namespace FmTreeView
 			if (w持先部 != "") {
 				w持先添 = 位置(int.Parse(w持先部));
 			}
-
-			// </Division_A>
 
 			if (w持先添 != -1) {
 				if (a局面.局面状態.HasFlag(Enm局面状態.攻番)) {
@@ -1318,7 +1314,7 @@ namespace FmTreeView
 								a局面.盤面[w先添] = 特殊("・");
 							}
 						} else if ((条件Bits).HasFlag(Enm条件.CR) == true) {
-							// P1.13.2 ライブ局面差し替え
+							// ライブ局面差し替え
 							a局面.盤面[w取元添] = w盤面駒;
 						}
 					}
@@ -1394,8 +1390,6 @@ namespace FmTreeView
 
 			a局面.前先 = a局面.現先;
 			
-			// <Divison_A>
-			
 			// 先
 			if (w先部.StartsWith("同")) {
 				if (a局面.深度 == 0) {
@@ -1428,8 +1422,6 @@ namespace FmTreeView
 				w取元添 = 位置(int.Parse(w取元部));
 			}
 			
-			// </Division_A>
-
 			if (w移添 == -1) {
 				// 駒打ち
 				if (a局面.局面状態.HasFlag(Enm局面状態.攻番)) {
@@ -1522,7 +1514,7 @@ namespace FmTreeView
 							a局面.盤面[w取元添] = a局面.盤面[w先添];
 							a局面.盤面[w先添] = 特殊("・");
 						} else if ((条件Bits).HasFlag(Enm条件.CR) == true) {
-							// P1.13.2 ライブ局面差し替え
+							// ライブ局面差し替え
 							a局面.盤面[w取元添] = w盤面駒;
 						}
 					}
