@@ -144,7 +144,7 @@ namespace FmTreeView
 
 			//------------------- 初期化 --------------------
 			
-			Text = @"FmTreeView 1.0.3 " + Program.版権;
+			Text = Program.名前 + " " + Program.版数 + " " + Program.版権;
 			
 			処理中ファイル名.Text = "";
 			
